@@ -1,0 +1,13 @@
+using DRAVEVIO.Robotics;
+using DRAVEVIO.Robotics.Dcl;
+using Internal = DRAVEVIO.Robotics.Dcl.Internal;
+using Enums = DRAVEVIO.Robotics.Dcl.Enums;
+
+namespace DRAVEVIO.Robotics.Dcl.IOSystem
+{
+	/// <summary>
+	/// Signature for unit change notifications, with the unit's change arguments.
+	/// </summary>
+	public delegate void IOUnitChangeHandler(object sender, IOSUnitChangeEventArgs se);
+
+}
