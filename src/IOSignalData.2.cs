@@ -3,7 +3,6 @@ using System.Text.RegularExpressions;
 using DRAVEVIO.Robotics;
 using DRAVEVIO.Robotics.Dcl;
 using Internal = DRAVEVIO.Robotics.Dcl.Internal;
-using Enums = DRAVEVIO.Robotics.Dcl.Enums;
 
 namespace DRAVEVIO.Robotics.Dcl.IOSystem
 {

@@ -1,6 +1,5 @@
 using DRAVEVIO.Robotics;
 using Internal = DRAVEVIO.Robotics.Dcl.Internal;
-using Enums = DRAVEVIO.Robotics.Dcl.Enums;
 
 namespace DRAVEVIO.Robotics.Dcl.IOSystem
 {

@@ -1606,7 +1606,7 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 
 					return signals;
 				}
-				else if ((filter & IOFilterType.IoSystem) > IOFilterType.None)
+				else if ((filter & IOFilterType.System) > IOFilterType.None)
 				{
 					searchProp.Method = SignalSearchMethod.Category;
 					searchProp.Category = "Safety";
@@ -2023,7 +2023,7 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 				else
 					prop.Category = String.Empty;
 
-				if ((filter & IOFilterType.IoSystem) > IOFilterType.None)
+				if ((filter & IOFilterType.System) > IOFilterType.None)
 				{
 					prop.Method = SignalSearchMethod.Category;
 					prop.Category = "Safety";

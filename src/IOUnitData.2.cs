@@ -1,7 +1,6 @@
 using DRAVEVIO.Robotics;
 using DRAVEVIO.Robotics.Dcl;
 using Internal = DRAVEVIO.Robotics.Dcl.Internal;
-using Enums = DRAVEVIO.Robotics.Dcl.Enums;
 
 namespace DRAVEVIO.Robotics.Dcl.IOSystem
 {
