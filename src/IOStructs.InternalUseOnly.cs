@@ -62,11 +62,10 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 		{ 
 		}
 		/// <summary>
-		/// Takes URL, name and filter type from info; info.Url already holds the name, so the name
-		/// appears twice in the new URL.
+		/// Takes URL, name and filter type from info; the parent URL is info.Url without the name.
 		/// </summary>
 		public IOSignalInfo(IODataInfo info, IOSignalState state) :
-			this(info.Url, info.Name, info.FilterType, state)
+			this(info.Url.Remove(info.Url.Length - info.Name.Length - 1), info.Name, info.FilterType, state)
 		{ }
 		/// <summary>
 		/// Creates an instance of a IOSignal

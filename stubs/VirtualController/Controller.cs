@@ -311,6 +311,22 @@ namespace VirtualController
 				case "GET UNIT Prop":
 					reply = "-Value " + State(kind, obj);
 					return E_OK;
+
+				case "GET SIGNAL Prop":
+					reply = string.Format("-Value {0}/{1}/0/0/{2}/0/0/0/{3}", Kind(obj), obj.Blocked ? "b" : "u", FormatValue(obj), Quality(obj));
+					return E_OK;
+
+				case "GET SIGNAL Read":
+					reply = string.Format("-Value {0}/0/0/{1}/{2}", Kind(obj), FormatValue(obj), Quality(obj));
+					return E_OK;
+
+				case "GET IOSYSTEM SignalSearch":
+					reply = Enumerate(SearchSignals(Criteria.FromOptions(options, ""), Criteria.FromOptions(options, "2"), options["Ex"] == "1"), options);
+					return E_OK;
+
+				case "GET RAPID AliasIO":
+					reply = Enumerate(AliasItems(), options);
+					return E_OK;
 			}
 			return Fail(E_BAD_REQUEST, "'{0}' does not take {1} {2}", url, set ? "SET" : "GET", command);
 		}
