@@ -1597,7 +1597,7 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 							{
 								storedItems.Add(value1, null);
 
-								IODataInfo diSim = new IODataInfo(String.Format("{0}/IOSIGNALS/{1}", this.Url, value1), value1, IODataType.IOSignal, IOSignalData.GetSignalType(value2));
+								IODataInfo diSim = new IODataInfo(String.Format("{0}/IOSIGNALS", this.Url), value1, IODataType.IOSignal, IOSignalData.GetSignalType(value2));
 
 								signals.Add(diSim);
 							}

@@ -156,6 +156,27 @@ namespace VirtualController
 			return ((long)signal.Value).ToString(CultureInfo.InvariantCulture);
 		}
 
+		/// <summary>
+		/// The width of a signal's DeviceMap, "first-last" or "bit"; none is 0.
+		/// </summary>
+		private static int Bits(Instance signal)
+		{
+			int first, last;
+			DeviceMap(signal, out first, out last);
+			return last - first + 1;
+		}
+
+		private static void DeviceMap(Instance signal, out int first, out int last)
+		{
+			string[] bits = signal["DeviceMap"].Split('-');
+			first = 0;
+			last = -1;
+			if (bits[0].Length == 0)
+				return;
+			first = int.Parse(bits[0], CultureInfo.InvariantCulture);
+			last = int.Parse(bits[bits.Length - 1], CultureInfo.InvariantCulture);
+		}
+
 		private string BusName(Instance signal)
 		{
 			Instance unit = FindInstance("EIO/EIO_UNIT", signal["Unit"]);

@@ -3,6 +3,8 @@
 // library's requests from that state and from what was written to it before.
 using System;
 using System.Collections.Generic;
+using System.Security;
+using System.Text;
 
 namespace VirtualController
 {
@@ -291,6 +293,11 @@ namespace VirtualController
 						list.Add(unit.Name);
 				}
 			}
+			else if (path.Length == 3 && path[0] == "CONFIG")
+			{
+				foreach (Instance instance in Instances(path[1] + "/" + path[2]))
+					list.Add(instance.Name);
+			}
 			else
 				return Fail(E_NOT_FOUND, "No object at '{0}'", url);
 			names = list.ToArray();
@@ -304,12 +311,24 @@ namespace VirtualController
 			Instance obj;
 			int rc = Find(url, path, out kind, out obj);
 			if (rc < E_OK)
-				return rc;
+				return (command == "ConfigXML") ? Fail(E_NO_CONFIG, "'{0}' has no configuration", url) : rc;
 			switch ((set ? "SET " : "GET ") + kind + " " + command)
 			{
 				case "GET BUS Prop":
 				case "GET UNIT Prop":
 					reply = "-Value " + State(kind, obj);
+					return E_OK;
+
+				case "GET BUS ConfigXML":
+				case "GET UNIT ConfigXML":
+				case "GET SIGNAL ConfigXML":
+					if (options["ConfType"] != "1" && options["ConfType"] != "2")
+						break;
+					reply = ConfigXml(obj, options["ConfType"] == "1", kind == "SIGNAL");
+					return E_OK;
+
+				case "SET BUS BusConfig2":
+					reply = BusConfig(obj, options.First);
 					return E_OK;
 
 				case "GET SIGNAL Prop":
@@ -329,6 +348,41 @@ namespace VirtualController
 					return E_OK;
 			}
 			return Fail(E_BAD_REQUEST, "'{0}' does not take {1} {2}", url, set ? "SET" : "GET", command);
+		}
+
+		/// <summary>
+		/// The configuration of a bus, unit or signal: at runtime each attribute as an element,
+		/// with SignalBits for a signal; in general each as a Parameter named after it.
+		/// </summary>
+		private static string ConfigXml(Instance obj, bool runtime, bool signal)
+		{
+			StringBuilder xml = new StringBuilder();
+			foreach (KeyValuePair<string, string> attr in obj.Attrs)
+			{
+				if (runtime)
+					xml.AppendFormat("<{0}>{1}</{0}>", attr.Key, SecurityElement.Escape(attr.Value));
+				else
+					xml.AppendFormat("<Parameter Name=\"{0}\">{1}</Parameter>", attr.Key, SecurityElement.Escape(attr.Value));
+			}
+			if (runtime && signal)
+				xml.AppendFormat("<SignalBits>{0}</SignalBits>", Bits(obj));
+			return xml.ToString();
+		}
+
+		/// <summary>
+		/// The result of auto-configuring a bus: a started bus configures its units, bits or groups
+		/// and asks for a restart, or scans and informs; a stopped bus or an unknown option fails.
+		/// </summary>
+		private static string BusConfig(Instance bus, string option)
+		{
+			int action = 0;
+			int status = 1;
+			if (!bus.Blocked && Array.IndexOf(new string[] { "UNITS", "BITS", "GROUPS", "BOTH", "SCAN" }, option) >= 0)
+			{
+				action = (option == "SCAN") ? 1 : 2;
+				status = 0;
+			}
+			return string.Format("<BusConfig><Network>{0}</Network><Client_Action>{1}</Client_Action><Status>{2}</Status></BusConfig>", SecurityElement.Escape(bus.Name), action, status);
 		}
 
 		/// <summary>
