@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
+using System.Threading;
 
 namespace VirtualController
 {
@@ -11,6 +12,9 @@ namespace VirtualController
 	{
 		// The items of a chunk when the client leaves its size to the controller
 		private const int ChunkSize = 8;
+
+		// The timers that end running pulses
+		private List<Timer> _pulses = new List<Timer>();
 
 		/// <summary>
 		/// One set of signal search criteria; each bit of Method is one condition, all must hold,
@@ -124,9 +128,131 @@ namespace VirtualController
 			return reply.ToString();
 		}
 
+		/// <summary>
+		/// Writes a signal: Valu sets the value, InvV inverts a digital one, Puls sets it for
+		/// ActPulse ms and then sets the old value back.
+		/// </summary>
+		private int Write(Instance signal, Options options, List<Notice> notices)
+		{
+			double value;
+			string mode = options["Mode"];
+			if (!double.TryParse(options["Value"], NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+				return Fail(E_BAD_REQUEST, "'{0}' is not a value", options["Value"]);
+			if (mode == "InvV")
+			{
+				if ((TypeBit(signal) & 0x03) == 0)
+					return Fail(E_BAD_REQUEST, "{0} is not a digital signal and can't be inverted", signal.Name);
+				value = (signal.Value == 0) ? 1 : 0;
+			}
+			else if (mode != "Valu" && mode != "Puls")
+				return Fail(E_BAD_REQUEST, "The write mode '{0}' is not supported", mode);
+			if (!InRange(signal, value))
+				return Fail(E_OUT_OF_RANGE, "{0} is outside the range of {1}", value.ToString(CultureInfo.InvariantCulture), signal.Name);
+			if (mode == "Puls")
+				EndPulseLater(signal, signal.Value, options.Int("ActPulse", 0));
+			SetValue(signal, value, notices);
+			return E_OK;
+		}
+
+		/// <summary>
+		/// Sets a pulsed signal back to its old value after the pulse, from a timer.
+		/// </summary>
+		private void EndPulseLater(Instance signal, double old, int milliseconds)
+		{
+			Timer timer = null;
+			timer = new Timer(delegate(object state)
+			{
+				List<Notice> notices = new List<Notice>();
+				lock (_lock)
+				{
+					_pulses.Remove(timer);
+					if (_running == this)
+						SetValue(signal, old, notices);
+				}
+				timer.Dispose();
+				Deliver(notices);
+			});
+			_pulses.Add(timer);
+			timer.Change(Math.Max(milliseconds, 0), Timeout.Infinite);
+		}
+
+		/// <summary>
+		/// Digital 0 or 1, group 0 to 2^bits-1, analog MinLog to MaxLog.
+		/// </summary>
+		private static bool InRange(Instance signal, double value)
+		{
+			switch (TypeBit(signal))
+			{
+				case 0x01:
+				case 0x02:
+					return value == 0 || value == 1;
+
+				case 0x04:
+				case 0x08:
+					return value == Math.Floor(value) && value >= 0 && value <= Math.Pow(2, Bits(signal)) - 1;
+
+				case 0x10:
+				case 0x20:
+					return value >= Number(signal["MinLog"]) && value <= Number(signal["MaxLog"]);
+			}
+			return false;
+		}
+
+		private void SetValue(Instance signal, double value, List<Notice> notices)
+		{
+			signal.Value = value;
+		}
+
+		/// <summary>
+		/// Blocks or unblocks a signal, disables or enables a unit, stops or starts a bus.
+		/// </summary>
+		private void SetBlocked(string kind, Instance obj, bool blocked, List<Notice> notices)
+		{
+			obj.Blocked = blocked;
+		}
+
+		/// <summary>
+		/// The unit's input or output map, one mask;data item per byte, from its signals'
+		/// DeviceMap and values.
+		/// </summary>
+		private List<string> UnitBytes(Instance unit, bool input)
+		{
+			List<int> masks = new List<int>();
+			List<int> data = new List<int>();
+			foreach (Instance signal in Instances("EIO/EIO_SIGNAL"))
+			{
+				if (!Same(signal["Unit"], unit.Name) || ((TypeBit(signal) & 0x15) != 0) != input)
+					continue;
+				int first, last;
+				DeviceMap(signal, out first, out last);
+				long raw = (long)signal.Value;
+				for (int bit = first; bit <= last; bit++)
+				{
+					while (masks.Count <= bit / 8)
+					{
+						masks.Add(0);
+						data.Add(0);
+					}
+					masks[bit / 8] |= 1 << (bit % 8);
+					if (((raw >> (bit - first)) & 1) != 0)
+						data[bit / 8] |= 1 << (bit % 8);
+				}
+			}
+			List<string> items = new List<string>();
+			for (int i = 0; i < masks.Count; i++)
+				items.Add(masks[i] + ";" + data[i]);
+			return items;
+		}
+
 		//
 		// Signal helpers
 		//
+		private static double Number(string text)
+		{
+			double value;
+			return double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value) ? value : 0;
+		}
+
 		private static int TypeBit(Instance signal)
 		{
 			switch (signal["SignalType"].ToUpperInvariant())

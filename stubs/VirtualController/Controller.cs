@@ -339,6 +339,24 @@ namespace VirtualController
 					reply = string.Format("-Value {0}/0/0/{1}/{2}", Kind(obj), FormatValue(obj), Quality(obj));
 					return E_OK;
 
+				case "SET SIGNAL Write":
+					return Write(obj, options, notices);
+
+				case "SET SIGNAL State":
+				case "SET UNIT State":
+				case "SET BUS State":
+					if (options["S"] != "blk" && options["S"] != "unblk")
+						break;
+					SetBlocked(kind, obj, options["S"] == "blk", notices);
+					return E_OK;
+
+				case "GET UNIT InputData":
+				case "GET UNIT OutputData":
+					if (obj.Blocked)
+						return Fail(E_UNIT_DISABLED, "The unit {0} is disabled", obj.Name);
+					reply = Enumerate(UnitBytes(obj, command == "InputData"), options);
+					return E_OK;
+
 				case "GET IOSYSTEM SignalSearch":
 					reply = Enumerate(SearchSignals(Criteria.FromOptions(options, ""), Criteria.FromOptions(options, "2"), options["Ex"] == "1"), options);
 					return E_OK;

@@ -21,8 +21,9 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem.Tests
 				Assert.Equal(IOFilterType.Group | IOFilterType.Output, common[2].FilterType);
 				double value;
 				IOData.Quality quality;
+				io.WriteSignal(common[2], 7);
 				io.ReadSignal(common[2], out value, out quality);
-				Assert.Equal(5, value);
+				Assert.Equal(7, value);
 
 				Assert.Equal("do1,di1", Names(io.GetSignals(IOFilterType.Common, "D", false)));
 				Assert.Equal("do1,di1", Names(io.GetSignals(IOFilterType.Common, "", "Tool", false)));
