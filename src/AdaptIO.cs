@@ -48,8 +48,8 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 			ref Int32 size);
 
 		/// <summary>
-		/// Note the parameter order here is Name, Unit, Bus, Category; the wrappers below pass Bus
-		/// before Unit, so the two positions are swapped on the native call.
+		/// Note the parameter order here is Name, Unit, Bus, Category; the wrappers below pass them
+		/// in that order.
 		/// </summary>
 		[DllImport("AdaptIO.dll", EntryPoint = "SearchSignals", CharSet = CharSet.Unicode)]
 		private static extern Int32 SearchSignals(Int32 client,
@@ -246,8 +246,8 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 				// Reaching the array needs a non-negative status, a non-zero count and a non-null
 				// pointer; otherwise data is left as the caller passed it.
 				status = SearchBuses(client, method, Name, Type, Stopped, Invert, out refData, ref count, ref size);
-				// ToInt32 is used only as a null test here.
-				if (status >= (int)ReturnCodeRobAPI.OK && count > 0 && refData.ToInt32()!=0)
+				// The pointer is only tested against null here.
+				if (status >= (int)ReturnCodeRobAPI.OK && count > 0 && refData != IntPtr.Zero)
 				{
 					IntPtr refName = refData;
 					data = new IOBus[count]; // set the output data matrix to hold all IO signals.
@@ -322,7 +322,7 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 				// Same contract as SearchBuses: count records spaced size bytes apart, freed with
 				// FreeUnits.
 				status = SearchUnits(client, method, Name, Type, Bus, Disabled, Invert, out refData, ref count, ref size);
-				if (status >= (int)ReturnCodeRobAPI.OK && count > 0 && refData.ToInt32() != 0)
+				if (status >= (int)ReturnCodeRobAPI.OK && count > 0 && refData != IntPtr.Zero)
 				{
 					IntPtr refName = refData;
 					data = new IOUnit[count]; // set the output data matrix to hold all IO signals.
@@ -392,10 +392,8 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 				UInt32 count = 0;
 				Int32 size = 0;
 
-				// Bus is passed in the Unit position and Unit in the Bus position of the native
-				// call.
-				status = SearchSignals(client, ref adaptProps, properties.Name, properties.Bus, properties.Unit, properties.Category, includeData, out refData, ref count, ref size);
-				if (status >= (int)ReturnCodeRobAPI.OK && count > 0 && refData.ToInt32() != 0)
+				status = SearchSignals(client, ref adaptProps, properties.Name, properties.Unit, properties.Bus, properties.Category, includeData, out refData, ref count, ref size);
+				if (status >= (int)ReturnCodeRobAPI.OK && count > 0 && refData != IntPtr.Zero)
 				{
 					// MarshalSignals frees the block itself, so it must not be freed again here.
 					MarshalSignals(ref refData, count, size, ref data);
@@ -441,13 +439,12 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 				UInt32 count = 0;
 				Int32 size = 0;
 
-				// Both criteria sets are sent together; Bus and Unit are again passed in swapped
-				// positions relative to the native parameter names.
+				// Both criteria sets are sent together.
 				status = SearchSignals(client,
-					ref adaptProps1, prop1.Name, prop1.Bus, prop1.Unit, prop1.Category, ref adaptProps2,
-					prop2.Name, prop2.Bus, prop2.Unit, prop2.Category, includeData, out refData,
+					ref adaptProps1, prop1.Name, prop1.Unit, prop1.Bus, prop1.Category, ref adaptProps2,
+					prop2.Name, prop2.Unit, prop2.Bus, prop2.Category, includeData, out refData,
 					ref count, ref size);
-				if (status >= (int)ReturnCodeRobAPI.OK && count > 0 && refData.ToInt32() != 0)
+				if (status >= (int)ReturnCodeRobAPI.OK && count > 0 && refData != IntPtr.Zero)
 				{
 					MarshalSignals(ref refData, count, size, ref data);
 				}

@@ -19,6 +19,19 @@ typedef struct
 	int32_t (*GetLastErrorInfo)(int32_t client, utf16 **text);
 	int32_t (*GetLastErrorInfoGeneral)(utf16 **text);
 	void (*FreeString)(utf16 *text);
+	int32_t (*SearchBuses)(int32_t client, int32_t method, const utf16 *name, const utf16 *type,
+		int32_t stopped, int32_t invert, void **data, uint32_t *count, int32_t *size);
+	int32_t (*SearchUnits)(int32_t client, int32_t method, const utf16 *name, const utf16 *type,
+		const utf16 *bus, int32_t disabled, int32_t invert, void **data, uint32_t *count, int32_t *size);
+	int32_t (*SearchSignals)(int32_t client, const void *properties, const utf16 *name, const utf16 *unit,
+		const utf16 *bus, const utf16 *category, int32_t includeData, void **data, uint32_t *count, int32_t *size);
+	int32_t (*SearchSignals2)(int32_t client, const void *properties1, const utf16 *name1, const utf16 *unit1,
+		const utf16 *bus1, const utf16 *category1, const void *properties2, const utf16 *name2,
+		const utf16 *unit2, const utf16 *bus2, const utf16 *category2, int32_t includeData,
+		void **data, uint32_t *count, int32_t *size);
+	void (*FreeBuses)(void *data, uint32_t count);
+	void (*FreeUnits)(void *data, uint32_t count);
+	void (*FreeSignals)(void *data, uint32_t count);
 } Host;
 
 static Host host;
@@ -75,4 +88,61 @@ void FreeString(utf16 *text)
 		host.FreeString(text);
 	else
 		free(text);
+}
+
+/*
+ * Searches: the controller filters its objects and hands back a block of count records,
+ * size bytes apart, laid out as the private structs of AdaptIO.cs.
+ */
+int32_t SearchBuses(int32_t client, int32_t method, const utf16 *name, const utf16 *type,
+	int32_t stopped, int32_t invert, void **data, uint32_t *count, int32_t *size)
+{
+	if (!hosted)
+		return E_NO_CONTROLLER;
+	return host.SearchBuses(client, method, name, type, stopped, invert, data, count, size);
+}
+
+int32_t SearchUnits(int32_t client, int32_t method, const utf16 *name, const utf16 *type,
+	const utf16 *bus, int32_t disabled, int32_t invert, void **data, uint32_t *count, int32_t *size)
+{
+	if (!hosted)
+		return E_NO_CONTROLLER;
+	return host.SearchUnits(client, method, name, type, bus, disabled, invert, data, count, size);
+}
+
+int32_t SearchSignals(int32_t client, const void *properties, const utf16 *name, const utf16 *unit,
+	const utf16 *bus, const utf16 *category, int32_t includeData, void **data, uint32_t *count, int32_t *size)
+{
+	if (!hosted)
+		return E_NO_CONTROLLER;
+	return host.SearchSignals(client, properties, name, unit, bus, category, includeData, data, count, size);
+}
+
+int32_t SearchSignals2(int32_t client, const void *properties1, const utf16 *name1, const utf16 *unit1,
+	const utf16 *bus1, const utf16 *category1, const void *properties2, const utf16 *name2,
+	const utf16 *unit2, const utf16 *bus2, const utf16 *category2, int32_t includeData,
+	void **data, uint32_t *count, int32_t *size)
+{
+	if (!hosted)
+		return E_NO_CONTROLLER;
+	return host.SearchSignals2(client, properties1, name1, unit1, bus1, category1, properties2,
+		name2, unit2, bus2, category2, includeData, data, count, size);
+}
+
+void FreeBuses(void *data, uint32_t count)
+{
+	if (hosted)
+		host.FreeBuses(data, count);
+}
+
+void FreeUnits(void *data, uint32_t count)
+{
+	if (hosted)
+		host.FreeUnits(data, count);
+}
+
+void FreeSignals(void *data, uint32_t count)
+{
+	if (hosted)
+		host.FreeSignals(data, count);
 }

@@ -47,6 +47,23 @@ namespace VirtualController
 				c.Blocked = options["Blocked" + suffix] == "1";
 				return c;
 			}
+
+			/// <summary>
+			/// The criteria of a search through AdaptIO.
+			/// </summary>
+			public static Criteria FromNative(SearchProperties properties, string name, string unit, string bus, string category)
+			{
+				Criteria c = new Criteria();
+				c.Method = properties.Method;
+				c.Invert = properties.Inverted != 0;
+				c.Name = name;
+				c.Type = properties.Type;
+				c.Unit = unit;
+				c.Bus = bus;
+				c.Category = category;
+				c.Blocked = properties.Blocked != 0;
+				return c;
+			}
 		}
 
 		/// <summary>
