@@ -3690,9 +3690,9 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 			{
 				try
 				{
-					// Unsubscribe always builds the tagged key, also for buses, which were stored
-					// under the bare Url at subscribe time.
-					string url = this.CreateSubScriptionTag(ubInfo.Url, property);
+					// Units are looked up under Url plus "/" plus property and buses under the bare
+					// Url, as they were stored at subscribe time.
+					string url = (ubInfo.Type == IODataType.IOUnit) ? this.CreateSubScriptionTag(ubInfo.Url, property) : ubInfo.Url;
 
 					IOEventData dSub = (IOEventData)_dSubTable[url];
 

@@ -215,17 +215,63 @@ namespace VirtualController
 			return false;
 		}
 
+		/// <summary>
+		/// Sets a signal's value; a change is noticed to the signal's subscriptions.
+		/// </summary>
 		private void SetValue(Instance signal, double value, List<Notice> notices)
 		{
+			if (signal.Value == value)
+				return;
 			signal.Value = value;
+			NotifySignal(signal, notices);
 		}
 
 		/// <summary>
-		/// Blocks or unblocks a signal, disables or enables a unit, stops or starts a bus.
+		/// Blocks or unblocks a signal, disables or enables a unit, stops or starts a bus. A change
+		/// is noticed to the object's subscriptions, and for a bus or unit to those of the units
+		/// whose state follows and of the I/O system.
 		/// </summary>
 		private void SetBlocked(string kind, Instance obj, bool blocked, List<Notice> notices)
 		{
+			if (obj.Blocked == blocked)
+				return;
 			obj.Blocked = blocked;
+			if (kind == "SIGNAL")
+			{
+				NotifySignal(obj, notices);
+				return;
+			}
+			string busUrl = _url + "/IOSYSTEM/IOBUSES/" + ((kind == "BUS") ? obj.Name : obj["Bus"]);
+			if (kind == "BUS")
+				Notify(busUrl, "-Value " + State(kind, obj), notices, true);
+			foreach (Instance unit in Instances("EIO/EIO_UNIT"))
+			{
+				if (unit == obj || (kind == "BUS" && Same(unit["Bus"], obj.Name)))
+					Notify(busUrl + "/" + unit.Name, "-Value " + State("UNIT", unit), notices, kind == "UNIT");
+			}
+		}
+
+		private void NotifySignal(Instance signal, List<Notice> notices)
+		{
+			Notify(_url + "/IOSYSTEM/IOSIGNALS/" + signal.Name, string.Format("-Value {0}/{1}/0/0/{2}/{3}", Kind(signal), signal.Blocked ? "b" : "u", FormatValue(signal), Quality(signal)), notices, false);
+		}
+
+		/// <summary>
+		/// Gathers the notices for the subscriptions on an object's URL or on its URL + "/" + the
+		/// property, and on the I/O system's URL where asked.
+		/// </summary>
+		private void Notify(string url, string data, List<Notice> notices, bool ioSystem)
+		{
+			foreach (Subscription s in _subscriptions)
+			{
+				if (Same(s.Url, url) || Same(s.Url, url + "/" + s.Property) || (ioSystem && Same(s.Url, _url + "/IOSYSTEM")))
+				{
+					Notice notice = new Notice();
+					notice.Callback = s.Callback;
+					notice.Data = data;
+					notices.Add(notice);
+				}
+			}
 		}
 
 		/// <summary>
