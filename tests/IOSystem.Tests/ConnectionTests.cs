@@ -13,6 +13,16 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem.Tests
 			Assert.Equal(1, Controller.ConnectedClients);
 			io.Dispose();
 			Assert.Equal(0, Controller.ConnectedClients);
+
+			// Signal data objects share one IOSystem, released with the last of them
+			IODataInfo do1 = new IODataInfo(C + "/IOSYSTEM/IOSIGNALS", "do1", IODataType.IOSignal, IOFilterType.Digital | IOFilterType.Output);
+			IOSignalData first = new IOSignalData(do1);
+			IOSignalData second = new IOSignalData(do1);
+			Assert.Equal(1, Controller.ConnectedClients);
+			first.Dispose();
+			Assert.Equal(1, Controller.ConnectedClients);
+			second.Dispose();
+			Assert.Equal(0, Controller.ConnectedClients);
 		}
 
 		[Fact]
