@@ -282,10 +282,14 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 			}
 
 			// This check runs outside the try, so a connect failure is reported with the
-			// controller's error text rather than wrapped as a system exception.
+			// controller's error text rather than wrapped as a system exception. The failed
+			// instance is disposed first, so it keeps no share of the shared clients and lists.
 			if (rc < RetCode.E_OK)
+			{
+				Dispose();
 				ExceptionHelp.GenerateException(this, "IOSystem", (ReturnCodeRobAPI)rc, null,
 					AdaptIO.GetLastErrorGeneral(rc));
+			}
 		}
 		#endregion
 
@@ -512,19 +516,6 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 							// get rid of subscriptions
 							UnSubscribeAll();
 
-							// get rid of IODataInfo(s)
-							if (_ioUnitCollection != null)
-							{
-								_ioUnitCollection.Clear();
-								_ioUnitCollection = null;
-							}
-
-							if (_ioBusCollection != null)
-							{
-								_ioBusCollection.Clear();
-								_ioBusCollection = null;
-							}
-
 							if (_ios_VP_MOTOPB != null)
 							{
 								_ios_VP_MOTOPB = null;
@@ -578,6 +569,19 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
                                     _configs.Clear();
                                     _configs = null;
                                 }
+
+								// get rid of IODataInfo(s)
+								if (_ioUnitCollection != null)
+								{
+									_ioUnitCollection.Clear();
+									_ioUnitCollection = null;
+								}
+
+								if (_ioBusCollection != null)
+								{
+									_ioBusCollection.Clear();
+									_ioBusCollection = null;
+								}
 
 								// The count is clamped to zero so that extra disposals cannot
 								// drive it negative.

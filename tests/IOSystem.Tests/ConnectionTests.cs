@@ -11,6 +11,12 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem.Tests
 		{
 			IOSystem io = new IOSystem();
 			Assert.Equal(1, Controller.ConnectedClients);
+			// Disposing another IOSystem leaves the lists this one returned
+			IODataInfoCollection buses = io.IOBuses;
+			IODataInfoCollection units = io.IOUnits;
+			new IOSystem().Dispose();
+			Assert.Equal(3, buses.Count);
+			Assert.Equal(5, units.Count);
 			io.Dispose();
 			Assert.Equal(0, Controller.ConnectedClients);
 
@@ -32,6 +38,16 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem.Tests
 			GeneralException e = Assert.Throws<GeneralException>(delegate { new IOSystem(); });
 			Assert.Equal("No controller answers at '/NoSuchController/IOSYSTEM'", e.Message);
 			Assert.Equal(Controller.E_NO_CONTROLLER, e.HResult);
+
+			// A failed connect keeps no share: the last Dispose still drops the lists
+			DclBase.ControllerUrl = C;
+			using (IOSystem io = new IOSystem())
+				Assert.Equal(5, io.IOUnits.Count);
+			string unit;
+			Controller.CreateCfgInstance(C + "/CONFIG/EIO/EIO_UNIT", out unit);
+			Controller.WriteCfg(unit + "/Bus", "PROFINET");
+			using (IOSystem io = new IOSystem())
+				Assert.Equal(6, io.IOUnits.Count);
 
 			Controller.Stop();
 			e = Assert.Throws<GeneralException>(delegate { new IOSystem(); });
