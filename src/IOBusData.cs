@@ -16,7 +16,7 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 			try
 			{
 				// Rejects any info that is not a bus; the base constructor has already counted
-				// this instance by then.
+				// this instance by then, so the catch below disposes it.
 				if (busInfo.Type != IODataType.IOBus)
 				{
 					string msg = string.Format("[Dcl.IOSystem] Error: Unable to Init an IOBusData from IODataType '{0}'", busInfo.Type.ToString());
@@ -26,6 +26,7 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 			}
 			catch (Exception ee)
 			{
+				Dispose();
 				ExceptionHelp.GenerateException("IOBus.cs", "IOBusData", ee);
 			}		
 		}

@@ -26,7 +26,8 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 		{
 			try
 			{
-				// Counted before the type check, so a rejected info still increments the count.
+				// Counted before the type check; the catch below disposes a rejected instance,
+				// which takes the count back.
 				lock (_refCountObj)
 					_refCount++;
 
@@ -49,6 +50,7 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 			}
 			catch (Exception ee)
 			{
+				Dispose();
 				ExceptionHelp.GenerateException("IOSignal.cs", "IOSignalData", ee);
 			}
 		}

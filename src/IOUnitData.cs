@@ -75,7 +75,8 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 			}
 			catch (Exception exc)
 			{
-				// Generate exception
+				// Release the base's share, then generate exception
+				Dispose();
 				ExceptionHelp.GenerateException(this, "IOUnitData", exc);
 			}
 
