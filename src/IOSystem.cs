@@ -659,8 +659,8 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 				bool all = false;
 				int mark = 0;
 
-				// The loop fetches chunks until the server sets all=1 or a call fails. An empty
-				// reply leaves all and mark unchanged, so the same request is sent again.
+				// The loop fetches chunks until the server sets all=1, a call fails or the reply
+				// is empty.
 				while (rc >= RetCode.E_OK && !all)
 				{
 					string format = "-mark {0} -noelts {1}";
@@ -672,6 +672,8 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 					{
 						if (data.Length > 0)
 							ParseAliasIO(data, list, ref all, ref mark);
+						else
+							all = true;
 					}
 					else
 					{
