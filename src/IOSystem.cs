@@ -1437,7 +1437,7 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 
 				
 				string buffer;
-				_cServer.Get(this.Url, "SignalSearch", opts.ToString(), out buffer);
+				int rc = _cServer.Get(this.Url, "SignalSearch", opts.ToString(), out buffer);
 				if (buffer.Length > 0)
 				{
 					//parse back
@@ -1499,7 +1499,7 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 				}
 				else
 				{
-					DclConsole.WriteLine("[Dcl.IOSystem] Error: calling GET SignalSearch '{0}' failed. ({1:X})", opts.ToString());
+					DclConsole.WriteLine("[Dcl.IOSystem] Error: calling GET SignalSearch '{0}' failed. ({1:X})", opts.ToString(), rc);
 				}
 			}
 			catch(DRAVEVIO.Robotics.GeneralException GenEx)
@@ -2089,7 +2089,7 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 				}
 
 				string retStr;
-				_cServer.Get(signalInfo.Url, "Read", "-Mode Valu", out retStr);
+				int rc = _cServer.Get(signalInfo.Url, "Read", "-Mode Valu", out retStr);
 
 				if (retStr.Length > 0)
 				{
@@ -2112,7 +2112,7 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 				}
 				else
 				{
-					DclConsole.WriteLine("[Dcl.IOSystem] Error: calling GET Read -Mode Value for signal '{0}' failed. ({1:X})", signalInfo.Url);
+					DclConsole.WriteLine("[Dcl.IOSystem] Error: calling GET Read -Mode Value for signal '{0}' failed. ({1:X})", signalInfo.Url, rc);
 				}
 			}
 			catch(DRAVEVIO.Robotics.GeneralException GenEx)
