@@ -85,6 +85,11 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem.Tests
 				IOSignal[] signals = new IOSignal[0];
 				AdaptIO.SearchSignals(client, outputs, notSafety, true, ref signals);
 				Assert.Equal("VP_MOTOPB,VP_ENABLE,VP_MODEKEY", string.Join(",", Array.ConvertAll(signals, delegate(IOSignal s) { return s.Name; })));
+				IOSystem.SignalSearchProperties onProfinet = new IOSystem.SignalSearchProperties();
+				onProfinet.Method = IOSystem.SignalSearchMethod.Bus;
+				onProfinet.Bus = "PROFINET";
+				AdaptIO.SearchSignals(client, notSafety, onProfinet, false, ref signals);
+				Assert.Equal("pn_di1,pn_do1", string.Join(",", Array.ConvertAll(signals, delegate(IOSignal s) { return s.Name; })));
 			}
 			finally
 			{
