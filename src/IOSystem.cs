@@ -571,17 +571,7 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
                                 }
 
 								// get rid of IODataInfo(s)
-								if (_ioUnitCollection != null)
-								{
-									_ioUnitCollection.Clear();
-									_ioUnitCollection = null;
-								}
-
-								if (_ioBusCollection != null)
-								{
-									_ioBusCollection.Clear();
-									_ioBusCollection = null;
-								}
+								RefreshUnits();
 
 								// The count is clamped to zero so that extra disposals cannot
 								// drive it negative.
