@@ -249,7 +249,7 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 				// The pointer is only tested against null here.
 				if (status >= (int)ReturnCodeRobAPI.OK && count > 0 && refData != IntPtr.Zero)
 				{
-					IntPtr refName = refData;
+					IntPtr refRecord = refData;
 					data = new IOBus[count]; // set the output data matrix to hold all IO signals.
 
 					Type tRefType = typeof(RobIOBus);
@@ -258,7 +258,7 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 						//
 						// Get a data unit out of the marshalling heap
 						//
-						RobIOBus robBus = (RobIOBus)Marshal.PtrToStructure(refName, tRefType);
+						RobIOBus robBus = (RobIOBus)Marshal.PtrToStructure(refRecord, tRefType);
 						//
 						// Build a translated IOBus
 						//
@@ -277,11 +277,11 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 						//
 						// Next position, given an offset in the heap
 						//
-						long ptrVal = refName.ToInt64();
+						long ptrVal = refRecord.ToInt64();
 						// Steps by the record size the native side reported rather than by
 						// Marshal.SizeOf; with size 24, record 3 starts 72 bytes from refData.
 						ptrVal = ptrVal + size;
-						refName = new IntPtr(ptrVal);
+						refRecord = new IntPtr(ptrVal);
 					}
 					// Freed only on the success path; if a record throws mid-loop the block is not
 					// released.
@@ -324,7 +324,7 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 				status = SearchUnits(client, method, Name, Type, Bus, Disabled, Invert, out refData, ref count, ref size);
 				if (status >= (int)ReturnCodeRobAPI.OK && count > 0 && refData != IntPtr.Zero)
 				{
-					IntPtr refName = refData;
+					IntPtr refRecord = refData;
 					data = new IOUnit[count]; // set the output data matrix to hold all IO signals.
 
 					Type tRefType = typeof(RobIOUnit);
@@ -333,7 +333,7 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 						//
 						// Get a data unit out of the marshalling heap
 						//
-						RobIOUnit robUnit = (RobIOUnit)Marshal.PtrToStructure(refName, tRefType);
+						RobIOUnit robUnit = (RobIOUnit)Marshal.PtrToStructure(refRecord, tRefType);
 						//
 						// Build a translated IOUnit
 						//
@@ -353,11 +353,11 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 						//
 						// Next position, given an offset in the heap
 						//
-						long ptrVal = refName.ToInt64();
+						long ptrVal = refRecord.ToInt64();
 						// Advances by the native record size, so a larger native record does not
 						// break the loop.
 						ptrVal = ptrVal + size;
-						refName = new IntPtr(ptrVal);
+						refRecord = new IntPtr(ptrVal);
 					}
 					FreeUnits(refData, count);
 					refData = new IntPtr(0);
@@ -471,7 +471,7 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 		{
 			try
 			{
-				IntPtr refName = refData;
+				IntPtr refRecord = refData;
 				data = new IOSignal[count]; // set the output data matrix to hold all IO signals.
 
 				Type tRefType = typeof(RobIOSignal);
@@ -480,7 +480,7 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 					//
 					// Get a data unit out of the marshalling heap
 					//
-					RobIOSignal robSignal = (RobIOSignal)Marshal.PtrToStructure(refName, tRefType);
+					RobIOSignal robSignal = (RobIOSignal)Marshal.PtrToStructure(refRecord, tRefType);
 					string sigName = Marshal.PtrToStringUni(robSignal.refName);
 					//
 					// Build a translated IOSignal
@@ -493,9 +493,9 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 					//
 					// Next position, given an offset in the heap
 					//
-					long ptrVal = refName.ToInt64();
+					long ptrVal = refRecord.ToInt64();
 					ptrVal = ptrVal + size;
-					refName = new IntPtr(ptrVal);
+					refRecord = new IntPtr(ptrVal);
 				}
 
 				// Freed after every name has been copied out, since freeing also releases the name

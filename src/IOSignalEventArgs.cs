@@ -57,9 +57,9 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 		//
 		// Constructor
 		//
-		internal IOSUnitChangeEventArgs(IODataInfo ioUnitIfo, IOUnitState newIOUnitState)
+		internal IOSUnitChangeEventArgs(IODataInfo ioUnitInfo, IOUnitState newIOUnitState)
 		{
-			_ioUnitInfo = ioUnitIfo;
+			_ioUnitInfo = ioUnitInfo;
 			_ioUnitState = newIOUnitState;
 		}
 	}

@@ -45,16 +45,16 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 		/// False until State is set; the constructors always set State, so this is true right after
 		/// construction.
 		/// </summary>
-		bool _dataSet; // marked if a read has been done
+		bool _stateSet; // marked if a read has been done
 		IOSignalState _state;
-		public bool StateSet { get { return _dataSet; } }
+		public bool StateSet { get { return _stateSet; } }
 		public IOSignalState State
 		{
 			get { return _state; }
 			set 
 			{
 				_state = value;
-				_dataSet = true;
+				_stateSet = true;
 			}
 		}
 		public IOSignalInfo(IODataInfo info) :

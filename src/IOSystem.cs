@@ -1276,11 +1276,11 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 					IOSignalInfo sigInfoEx = new IOSignalInfo(sigInfo);
 					item = sigInfoEx;
 
-					string chaAC = properties[2].ToString();
+					string blockedState = properties[2].ToString();
 							
 					string quality = properties[3].ToString();
 
-					bool blocked = string.Compare(chaAC, "b", true) == 0;
+					bool blocked = string.Compare(blockedState, "b", true) == 0;
 
 					IOData.Quality qua = (IOData.Quality)int.Parse(quality);
 
@@ -1546,15 +1546,15 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 
 					foreach (RobObjectInfo roCommon in roCommonInstances)
 					{
-						string value1, value2;
+						string signalName, signalType;
 						
-						_cfgHelper.ReadData(String.Format(sQueryName, roCommon.Name), out value1);
-						_cfgHelper.ReadData(String.Format(sQueryType, roCommon.Name), out value2);
+						_cfgHelper.ReadData(String.Format(sQueryName, roCommon.Name), out signalName);
+						_cfgHelper.ReadData(String.Format(sQueryType, roCommon.Name), out signalType);
 
 						// A signal name already seen in this pass has its configuration instance
 						// deleted. Reading the list therefore also removes duplicate entries from
 						// the controller configuration.
-						if (storedItems.ContainsKey(value1))
+						if (storedItems.ContainsKey(signalName))
 							// Delete duplicates.
 							_cfgHelper.DeleteInstance(roCommon.Url);
 						else
@@ -1566,7 +1566,7 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 								{
 									// The name filter is a case-insensitive prefix match. For
 									// example, name "di" admits "DI_Start" and "di1".
-									isAdmitted = value1.ToLower().StartsWith(name.ToLower());
+									isAdmitted = signalName.ToLower().StartsWith(name.ToLower());
 								}
 
 								if ((searchResult != null))
@@ -1579,7 +1579,7 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 										isAdmitted = false;
 										foreach (IODataInfo info in searchResult)
 										{
-											if (info.Name == value1)
+											if (info.Name == signalName)
 											{
 												isAdmitted = true;
 												break;
@@ -1591,11 +1591,11 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 
 							if (isAdmitted)
 							{
-								storedItems.Add(value1, null);
+								storedItems.Add(signalName, null);
 
-								IODataInfo diSim = new IODataInfo(String.Format("{0}/IOSIGNALS", this.Url), value1, IODataType.IOSignal, IOSignalData.GetSignalType(value2));
+								IODataInfo signalInfo = new IODataInfo(String.Format("{0}/IOSIGNALS", this.Url), signalName, IODataType.IOSignal, IOSignalData.GetSignalType(signalType));
 
-								signals.Add(diSim);
+								signals.Add(signalInfo);
 							}
 						}
 					}
@@ -2645,12 +2645,12 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 					RobObjectInfo[] roCommonInstances;
 					_oBrowser.GetChildren(sQueryAll, out roCommonInstances);
 
-					string value1;
+					string signalName;
 					foreach (RobObjectInfo roCommon in roCommonInstances)
 					{
-						_cfgHelper.ReadData(roCommon.Url + "/signal_name", out value1);
+						_cfgHelper.ReadData(roCommon.Url + "/signal_name", out signalName);
 
-						if (value1 == signalInfo.Name)
+						if (signalName == signalInfo.Name)
 						{
 							_cfgHelper.DeleteInstance(roCommon.Url);
 							break;
@@ -3547,7 +3547,7 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 					// subscriptions on one unit stay separate. Buses are keyed by bare Url.
 					if (ubInfo.Type == IODataType.IOUnit)
 					{
-						url = this.CreateSubScriptionTag(ubInfo.Url, property);
+						url = this.CreateSubscriptionTag(ubInfo.Url, property);
 					}
 
 					IOEventData dSub = (IOEventData)_dSubTable[url];
@@ -3688,7 +3688,7 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 				{
 					// Units are looked up under Url plus "/" plus property and buses under the bare
 					// Url, as they were stored at subscribe time.
-					string url = (ubInfo.Type == IODataType.IOUnit) ? this.CreateSubScriptionTag(ubInfo.Url, property) : ubInfo.Url;
+					string url = (ubInfo.Type == IODataType.IOUnit) ? this.CreateSubscriptionTag(ubInfo.Url, property) : ubInfo.Url;
 
 					IOEventData dSub = (IOEventData)_dSubTable[url];
 
@@ -3719,7 +3719,7 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 
 		#endregion
 
-		private string CreateSubScriptionTag(string unitUrl, string property)
+		private string CreateSubscriptionTag(string unitUrl, string property)
 		{
 			try
 			{
@@ -3727,11 +3727,11 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 			}
 			catch(DRAVEVIO.Robotics.GeneralException GenEx)
 			{
-				ExceptionHelp.ReThrowException(this, "CreateSubScriptionTag", GenEx);
+				ExceptionHelp.ReThrowException(this, "CreateSubscriptionTag", GenEx);
 			}
 			catch(System.Exception SysEx)
 			{
-				ExceptionHelp.GenerateException(this, "CreateSubScriptionTag", SysEx);
+				ExceptionHelp.GenerateException(this, "CreateSubscriptionTag", SysEx);
 			}
 
 			return string.Empty;
@@ -3780,7 +3780,7 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 						{
 							EventServerHandler message = null;
 
-							message = new EventServerHandler(this.OnIOSyetemChange);
+							message = new EventServerHandler(this.OnIOSystemChange);
 
 							string property = _STATE;
 							DataSubscription ds = null;
@@ -4030,7 +4030,7 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 			}
 		}
 
-		private void OnIOSyetemChange(EventServerMsg msg)
+		private void OnIOSystemChange(EventServerMsg msg)
 		{
 			try
 			{
@@ -4046,11 +4046,11 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 			}
 			catch(DRAVEVIO.Robotics.GeneralException GenEx)
 			{
-				ExceptionHelp.ReThrowException(this, "OnIOSyetemChange", GenEx);
+				ExceptionHelp.ReThrowException(this, "OnIOSystemChange", GenEx);
 			}
 			catch(System.Exception SysEx)
 			{
-				ExceptionHelp.GenerateException(this, "OnIOSyetemChange", SysEx);
+				ExceptionHelp.GenerateException(this, "OnIOSystemChange", SysEx);
 			}
 		}
 		#endregion

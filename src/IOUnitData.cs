@@ -160,11 +160,11 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 					// Get last part of string
 					strResponse = strResponse.Substring(ccIndex + ccLength);
 
-					// Subscriptions: 2 values
-					int subscriptions = 2;
+					// Two fields per item: mask and data
+					int fieldsPerItem = 2;
 
 					// Create parser info
-					Internal.CmdServerEnumParser enumParser = new Internal.CmdServerEnumParser(subscriptions, ';', '\t');
+					Internal.CmdServerEnumParser enumParser = new Internal.CmdServerEnumParser(fieldsPerItem, ';', '\t');
 					enumParser.ItemFound = new Internal.ItemCallback(ItemFound);
 
 					// Parse response.
