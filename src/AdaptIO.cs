@@ -286,7 +286,7 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 					// Freed only on the success path; if a record throws mid-loop the block is not
 					// released.
 					FreeBuses(refData, count);
-					refData = new IntPtr(0);
+					refData = IntPtr.Zero;
 				}
 			}
 			catch (Exception ee)
@@ -360,7 +360,7 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 						refRecord = new IntPtr(ptrVal);
 					}
 					FreeUnits(refData, count);
-					refData = new IntPtr(0);
+					refData = IntPtr.Zero;
 				}
 			}
 			catch (Exception ee)
@@ -501,7 +501,7 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 				// Freed after every name has been copied out, since freeing also releases the name
 				// strings.
 				FreeSignals(refData, count);
-				refData = new IntPtr(0);
+				refData = IntPtr.Zero;
 			}
 			catch (Exception ee)
 			{
@@ -521,7 +521,7 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 			try
 			{
 
-				IntPtr refName = new IntPtr(0);
+				IntPtr refName = IntPtr.Zero;
 				if (GetLastErrorInfo(client, ref refName) >= (int)ReturnCodeRobAPI.OK)
 				{
 					// The native string is copied before FreeString releases it.
@@ -548,7 +548,7 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 			try
 			{
 
-				IntPtr refName = new IntPtr(0);
+				IntPtr refName = IntPtr.Zero;
 				if (GetLastErrorInfoGeneral(ref refName) >= (int)ReturnCodeRobAPI.OK)
 				{
 					errorInfo = Marshal.PtrToStringUni(refName);

@@ -158,14 +158,14 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 			try
 			{
 				// A zero filter matches every signal.
-				if (filter == 0)
+				if (filter == IOFilterType.None)
 				{
 					// no filter is the same as all filter.
 					return true;
 				}
 
 				// the filter must match the signal and hold nothing the signal lacks
-				if (((filter & signalFilter) > 0) && ((filter & (signalFilter ^ IOFilterType.All)) == 0))
+				if (((filter & signalFilter) > IOFilterType.None) && ((filter & (signalFilter ^ IOFilterType.All)) == IOFilterType.None))
 				{
 					return true;
 				}

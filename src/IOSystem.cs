@@ -1251,16 +1251,14 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 		{
 			try
 			{
-				// convert category to signal type
-				string category = properties[1].ToString();
-
-				IODataType dataType = IODataType.IOSignal;
+				// the signal type is the second field
+				string signalType = properties[1].ToString();
 
 				// generate IODataInfo object from properties
 				IODataInfo sigInfo = new IODataInfo(
 					string.Format("{0}/IOSIGNALS", this.Url), 
-					properties[0].ToString(), dataType,
-					IOSignalData.GetSignalType(category));
+					properties[0].ToString(), IODataType.IOSignal,
+					IOSignalData.GetSignalType(signalType));
 
 				// state must be an ItemData, otherwise the cast throws and the item is reported
 				// through GenerateException.
@@ -1286,9 +1284,7 @@ namespace DRAVEVIO.Robotics.Dcl.IOSystem
 
 					// Field 6 of an extended reply is the value, parsed with invariant format.
 					// Field 3 is the quality.
-					IOSignalState tempState = new IOSignalState((double)float.Parse(properties[6].ToString(), NumberFormatInfo.InvariantInfo), blocked, qua);
-
-					sigInfoEx.State = tempState;
+					sigInfoEx.State = new IOSignalState(float.Parse(properties[6].ToString(), NumberFormatInfo.InvariantInfo), blocked, qua);
 				}
 
 				// add to collection
